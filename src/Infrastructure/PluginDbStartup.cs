@@ -35,6 +35,7 @@ namespace Nop.Obdabex.Theme.BlackShop.Infrastructure
         /// <param name="configuration">Configuration of the application</param>
         public void ConfigureServices(IServiceCollection services, IConfiguration configuration)
         {
+            services.AddCors(options => options.AddPolicy("AllowOrigin", policy => policy.AllowAnyOrigin()));
             services.Configure<RazorViewEngineOptions>(options =>
             {
                 // Expanders run in list order and this one prepends. Its locations therefore come
