@@ -8,6 +8,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Xml.Linq;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Nop.Core;
 using Nop.Core.Configuration;
 using Nop.Core.Domain.Common;
@@ -237,16 +238,16 @@ namespace Nop.Services.Logging
     /// </summary>
     public class DefaultLogger : ILogger
     {
-        private readonly Microsoft.Extensions.Logging.ILogger<DefaultLogger> _logger;
+        private readonly ILogger<DefaultLogger> _logger;
 
-        public DefaultLogger(Microsoft.Extensions.Logging.ILogger<DefaultLogger> logger)
+        public DefaultLogger(ILogger<DefaultLogger> logger)
         {
             _logger = logger;
         }
 
         public Task ErrorAsync(string message, Exception exception = null)
         {
-            Microsoft.Extensions.Logging.LoggerExtensions.LogError(_logger, exception, message);
+            _logger.LogError(exception, message);
             return Task.CompletedTask;
         }
     }
@@ -325,7 +326,6 @@ namespace Nop.Services.Cms
 {
     public interface IWidgetPlugin : Nop.Services.Plugins.IPlugin
     {
-        bool HideInWidgetList { get; }
         Task<IList<string>> GetWidgetZonesAsync();
         string GetWidgetViewComponentName(string widgetZone);
     }
