@@ -24,7 +24,7 @@ namespace Nop.Services.Configuration
     {
         Task<ISettings> LoadSettingAsync(Type type, int storeId = 0);
         Task<T> LoadSettingAsync<T>(int storeId = 0) where T : ISettings;
-        Task SaveSettingAsync<T>(T settings, int storeId = 0) where T : ISettings;
+        Task SaveSettingAsync<T>(T settings) where T : ISettings;
         Task SaveSettingAsync<T, TPropType>(T settings, Expression<Func<T, TPropType>> keySelector, int storeId = 0, bool clearCache = true) where T : ISettings;
         Task SaveSettingOverridablePerStoreAsync<T, TPropType>(T settings, Expression<Func<T, TPropType>> keySelector, bool overrideForStore, int storeId = 0, bool clearCache = true) where T : ISettings;
         Task<bool> SettingExistsAsync<T, TPropType>(T settings, Expression<Func<T, TPropType>> keySelector, int storeId = 0) where T : ISettings;
@@ -59,10 +59,10 @@ namespace Nop.Services.Configuration
 
         public async Task<T> LoadSettingAsync<T>(int storeId = 0) where T : ISettings => (T)await LoadSettingAsync(typeof(T), storeId);
 
-        public Task SaveSettingAsync<T>(T settings, int storeId = 0) where T : ISettings
+        public Task SaveSettingAsync<T>(T settings) where T : ISettings
         {
             foreach (var property in typeof(T).GetProperties())
-                _settings[(GetSettingKey(typeof(T), property.Name), storeId)] = JsonSerializer.Serialize(property.GetValue(settings), property.PropertyType);
+                _settings[(GetSettingKey(typeof(T), property.Name), 0)] = JsonSerializer.Serialize(property.GetValue(settings), property.PropertyType);
             return Task.CompletedTask;
         }
 
@@ -257,7 +257,6 @@ namespace Nop.Services.Plugins
 {
     public enum LoadPluginsMode
     {
-        All,
         InstalledOnly
     }
 
@@ -318,7 +317,7 @@ namespace Nop.Services.Plugins
         public IList<PluginDescriptor> PluginDescriptors { get; }
 
         public Task<PluginDescriptor> GetPluginDescriptorBySystemNameAsync<TPlugin>(string systemName, LoadPluginsMode loadMode = LoadPluginsMode.InstalledOnly, Customer customer = null, int storeId = 0) where TPlugin : class, IPlugin =>
-            Task.FromResult(PluginDescriptors.FirstOrDefault(d => d.SystemName == systemName && (d.Installed || loadMode == LoadPluginsMode.All) && typeof(TPlugin).IsAssignableFrom(d.PluginType)));
+            Task.FromResult(PluginDescriptors.FirstOrDefault(d => d.SystemName == systemName && d.Installed && typeof(TPlugin).IsAssignableFrom(d.PluginType)));
     }
 }
 
