@@ -68,7 +68,7 @@ namespace Nop.Obdabex.Theme.BlackShop
         /// <summary>
         ///     Install The locale Resource for Your Plugin
         /// </summary>
-        protected virtual void InstallLocaleResources()
+        protected virtual async Task InstallLocaleResources()
         {
             //Get the English Language object and then start localizing your plugin string resource for that language.
             var englishLanguage = _languagerepository.Table.FirstOrDefault(l => l.LanguageCulture.ToLower() == "en-us" && l.Published);
@@ -86,13 +86,13 @@ namespace Nop.Obdabex.Theme.BlackShop
                     {
                         // Every LocaleResource entry in the file is imported into the chosen
                         // language.
-                        _localizationService.ImportResourcesFromXmlAsync(englishLanguage, streamReader);
+                        await _localizationService.ImportResourcesFromXmlAsync(englishLanguage, streamReader);
                     }
         }
 
         //Delete Local Resource
 
-        protected virtual void DeleteLocalResources()
+        protected virtual async Task DeleteLocalResources()
         {
             var path = Path.Combine(_fileProvider.MapPath("~/Plugins/Obdabex.BlackShop/Localization/ResourceString"), "ResourceString_EN.xml");
             // Names are read back from the same file used at install, so both lists stay in step.
@@ -101,7 +101,7 @@ namespace Nop.Obdabex.Theme.BlackShop
 
             foreach (var item in res)
             {
-                _localizationService.DeleteLocaleResourceAsync(item);
+                await _localizationService.DeleteLocaleResourceAsync(item);
             }
         }
 
@@ -183,7 +183,7 @@ namespace Nop.Obdabex.Theme.BlackShop
             // Settings are saved before resources are imported and before the base install runs.
             await _settingService.SaveSettingAsync(blackShopThemeSetting);
             //locales
-            InstallLocaleResources();
+            await InstallLocaleResources();
 
             await base.InstallAsync();
         }
@@ -202,7 +202,7 @@ namespace Nop.Obdabex.Theme.BlackShop
             // defaults.
             await _settingService.DeleteSettingAsync<BlackShopThemeSettings>();
             //locales
-            DeleteLocalResources();
+            await DeleteLocalResources();
 
             await base.UninstallAsync();
         }

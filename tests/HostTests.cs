@@ -3,6 +3,7 @@ using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Cms;
+using Nop.Core.Infrastructure;
 using Nop.Obdabex.Theme.BlackShop;
 using Nop.Obdabex.Theme.BlackShop.Helpers;
 using Nop.Services.Configuration;
@@ -102,7 +103,10 @@ public class HostTests : IDisposable
     {
         await InstallAsync(true);
         await ConfigureAsync(0, ("Color1", "#111111"), ("Color2", "#eeeeee"));
+        var cssFile = Service<INopFileProvider>().MapPath($"~{CssLink}1.css");
+        var written = File.GetLastWriteTimeUtc(cssFile);
         Assert.Contains($"{CssLink}1.css?v=1", await Client("localhost").GetStringAsync("/"));
+        Assert.Equal(written, File.GetLastWriteTimeUtc(cssFile));
         foreach (var (storeId, host) in new[] { (1, "localhost"), (2, "127.0.0.1") })
             Assert.Contains("color: #111111; background-color: #eeeeee;", await CssAsync(storeId, host));
 

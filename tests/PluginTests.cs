@@ -25,9 +25,14 @@ public class PluginTests
         new LocalizationService(new WorkContext(new HttpContextAccessor(), new MemoryRepository<Language>(new Language { Id = 1, Published = true }))),
         _permissionService, null, null, null, null, new WidgetSettings());
 
+    private class DelayedThemeContext : IThemeContext
+    {
+        public Task<string> GetWorkingThemeNameAsync() => Task.Run(async () => { await Task.Delay(50); return "BlackShop"; });
+    }
+
     private static ViewLocationExpanderContext ExpandedContext(string areaName, out IEnumerable<string> locations)
     {
-        var httpContext = new DefaultHttpContext { RequestServices = new ServiceCollection().AddSingleton<IThemeContext, ThemeContext>().BuildServiceProvider() };
+        var httpContext = new DefaultHttpContext { RequestServices = new ServiceCollection().AddSingleton<IThemeContext, DelayedThemeContext>().BuildServiceProvider() };
         var context = new ViewLocationExpanderContext(new ActionContext { HttpContext = httpContext }, "Index", "Home", areaName, null, true) { Values = new Dictionary<string, string>() };
         var expander = new BlackShopViewLocationExpander();
         expander.PopulateValues(context);

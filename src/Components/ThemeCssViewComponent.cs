@@ -39,17 +39,16 @@ namespace Nop.Obdabex.Theme.BlackShop.Components
 
         public async Task<IViewComponentResult> InvokeAsync(string widgetZone)
         {
-            // The CssVersion value is added as ?v= so that browsers request the file again when
-            // the version changes.
-            var cssPath = $"~/Themes/BlackShop/Content/css/{BlackShopUtilities.SystemName}-{_storeContext.GetCurrentStore().Id}.css?v={_blackShopThemeSettings.CssVersion}";
+            var cssPath = $"~/Themes/BlackShop/Content/css/{BlackShopUtilities.SystemName}-{_storeContext.GetCurrentStore().Id}.css";
             if (!File.Exists(_nopFileProvider.MapPath(cssPath)))
             {
                 // A missing file rewrites the files for every store, not only the current one.
                 await _blackShopThemeHelper.WriteCustomThemeStylesToFilesAsync();
             }
 
-            // The path string itself is the view model of the fixed view.
-            return View("~/Plugins/Obdabex.BlackShop/Views/Shared/Components/ThemeCss/Default.cshtml", cssPath);
+            // The path string itself is the view model of the fixed view. The CssVersion value is
+            // added as ?v= so that browsers request the file again when the version changes.
+            return View("~/Plugins/Obdabex.BlackShop/Views/Shared/Components/ThemeCss/Default.cshtml", $"{cssPath}?v={_blackShopThemeSettings.CssVersion}");
         }
     }
 }

@@ -48,7 +48,7 @@ namespace Nop.Obdabex.Theme.BlackShop.Infrastructure
             return viewLocations;
         }
 
-        public async void PopulateValues(ViewLocationExpanderContext context)
+        public void PopulateValues(ViewLocationExpanderContext context)
         {
             // Admin requests skip the theme lookup, so no theme folders are added for them.
             if (context.AreaName?.Equals("Admin") ?? false)
@@ -57,7 +57,7 @@ namespace Nop.Obdabex.Theme.BlackShop.Infrastructure
             }
 
             var themeContext = (IThemeContext)context.ActionContext.HttpContext.RequestServices.GetService(typeof(IThemeContext));
-            context.Values[THEME_KEY] = await themeContext.GetWorkingThemeNameAsync();
+            context.Values[THEME_KEY] = themeContext.GetWorkingThemeNameAsync().Result;
         }
         #endregion
     }

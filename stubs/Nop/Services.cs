@@ -126,11 +126,10 @@ namespace Nop.Services.Localization
             return _resources.TryGetValue((language.Id, resourceKey), out var value) ? value : resourceKey;
         }
 
-        public Task ImportResourcesFromXmlAsync(Language language, StreamReader xmlStreamReader)
+        public async Task ImportResourcesFromXmlAsync(Language language, StreamReader xmlStreamReader)
         {
-            foreach (var resource in XDocument.Load(xmlStreamReader).Descendants("LocaleResource"))
+            foreach (var resource in (await XDocument.LoadAsync(xmlStreamReader, LoadOptions.None, default)).Descendants("LocaleResource"))
                 _resources[(language.Id, resource.Attribute("Name").Value)] = resource.Element("Value")?.Value;
-            return Task.CompletedTask;
         }
 
         public Task DeleteLocaleResourceAsync(string resourceName)
