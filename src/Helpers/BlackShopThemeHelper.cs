@@ -1,5 +1,4 @@
 using Nop.Core;
-using Nop.Core.Domain.Customers;
 using Nop.Core.Infrastructure;
 using Nop.Obdabex.Theme.BlackShop.Domain;
 using Nop.Services.Common;
@@ -71,12 +70,10 @@ namespace Nop.Obdabex.Theme.BlackShop.Helpers
 
         private string GenerateCssFromLess(string lessFileContent, string commaSeparatedColors)
         {
-            var cssContent = string.Empty;
             // Empty items are dropped before numbering, so "#222,,#D6D6D6" still gives colours 1
             // and 2. "#222, #D6D6D6" turns %color-1% into #222 and %color-2% into #D6D6D6.
             // Placeholders with no colour stay in the text.
             var colorArray = commaSeparatedColors.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-            var isValidStyleChange = true;
             for (var i = 0; i < colorArray.Length; i++)
             {
                 var key = $"%color-{i + 1}%";
@@ -84,13 +81,8 @@ namespace Nop.Obdabex.Theme.BlackShop.Helpers
                 lessFileContent = lessFileContent.Replace(key, value);
             }
 
-            if (isValidStyleChange)
-            {
-                // dotless compiles the substituted LESS into plain CSS.
-                cssContent = dotless.Core.Less.Parse(lessFileContent);
-            }
-
-            return cssContent;
+            // dotless compiles the substituted LESS into plain CSS.
+            return dotless.Core.Less.Parse(lessFileContent);
         }
 
         /// <summary>
@@ -99,15 +91,15 @@ namespace Nop.Obdabex.Theme.BlackShop.Helpers
         /// <returns></returns>
         private async Task CreateCustomStyleFilesAsync(string themeFolderName)
         {
-            var storesByPluginSystemName = await _storeService.GetAllStoresAsync();
+            var stores = await _storeService.GetAllStoresAsync();
             //create a css for each store
-            var footCometConfiguration = new BlackShopConfiguration();
-            foreach (var store in storesByPluginSystemName)
+            var blackShopConfiguration = new BlackShopConfiguration();
+            foreach (var store in stores)
             {
                 // One file per store, e.g. Obdabex.BlackShop-3.css for store 3.
                 var cssPath = $"~/Themes/{themeFolderName}/Content/css/{BlackShopUtilities.SystemName}-{store.Id}.css";
                 // A store without its own value gets the store 0 value.
-                var cssStylePreset = await GetThemeValueAsync(footCometConfiguration, store.Id);
+                var cssStylePreset = await GetThemeValueAsync(blackShopConfiguration, store.Id);
                 // Nothing is written when no CSS is stored or the css folder is missing. The
                 // folder is not created here.
                 if (cssStylePreset != null && Directory.Exists(_nopFileProvider.MapPath($@"~/Themes/{themeFolderName}/Content/css/")))
@@ -145,10 +137,7 @@ namespace Nop.Obdabex.Theme.BlackShop.Helpers
             // Key is the DynamicCssKey followed by the working theme name, e.g.
             // "PresetCss-BlackShop.ThemeBlackShop" for theme BlackShop, so each theme keeps its
             // own CSS.
-            var key = $"{BlackShopUtilities.DynamicCssKey}";
-
-            var key1 = await _themeContext.GetWorkingThemeNameAsync();
-            key += key1;
+            var key = BlackShopUtilities.DynamicCssKey + await _themeContext.GetWorkingThemeNameAsync();
             // A null PresetCss leaves any stored value as it is.
             if (themeConfiguration.PresetCss != null)
             {
@@ -158,9 +147,7 @@ namespace Nop.Obdabex.Theme.BlackShop.Helpers
 
         public async Task<string> GetThemeValueAsync(BlackShopConfiguration themeConfiguration, int storeId = 0)
         {
-            var key = BlackShopUtilities.DynamicCssKey;
-            var key1 = await _themeContext.GetWorkingThemeNameAsync();
-            key += key1;
+            var key = BlackShopUtilities.DynamicCssKey + await _themeContext.GetWorkingThemeNameAsync();
             var value = await _genericAttributeService.GetAttributeAsync<string>(themeConfiguration, key, storeId);
             //if is null try to get default value
             if (string.IsNullOrWhiteSpace(value))
@@ -179,9 +166,7 @@ namespace Nop.Obdabex.Theme.BlackShop.Helpers
             // Reads attributes of entity id 0, the Id of the new configuration used when the files
             // are created.
             var attributesForEntity = await _genericAttributeService.GetAttributesForEntityAsync(0, nameof(BlackShopConfiguration));
-            var key = $"{BlackShopUtilities.DynamicCssKey}";
-            var key1 = await _themeContext.GetWorkingThemeNameAsync();
-            key += key1;
+            var key = BlackShopUtilities.DynamicCssKey + await _themeContext.GetWorkingThemeNameAsync();
             var attribute = attributesForEntity?.FirstOrDefault(x => x.StoreId == storeId && x.Key == key);
             if (attribute != null)
             {
@@ -204,15 +189,10 @@ namespace Nop.Obdabex.Theme.BlackShop.Helpers
         /// <returns></returns>
         public async Task<bool> IsPluginEnableAsync()
         {
-            bool isThemePluginEnable = false;
             // Only installed plugins are searched, so an uninstalled theme gives false.
             var pluginDescriptor = await _pluginService.GetPluginDescriptorBySystemNameAsync<IPlugin>(BlackShopUtilities.SystemName,
-                LoadPluginsMode.InstalledOnly, null, 0);
-            if (pluginDescriptor != null && pluginDescriptor.Installed)
-            {
-                isThemePluginEnable = true;
-            }
-            return isThemePluginEnable;
+                LoadPluginsMode.InstalledOnly);
+            return pluginDescriptor != null && pluginDescriptor.Installed;
         }
         #endregion
     }

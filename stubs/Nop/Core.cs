@@ -175,13 +175,6 @@ namespace Nop.Core.Domain.Stores
     }
 }
 
-namespace Nop.Core.Domain.Customers
-{
-    public class Customer : BaseEntity
-    {
-    }
-}
-
 namespace Nop.Core.Domain.Cms
 {
     public class WidgetSettings : ISettings

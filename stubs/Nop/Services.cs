@@ -12,7 +12,6 @@ using Microsoft.Extensions.Logging;
 using Nop.Core;
 using Nop.Core.Configuration;
 using Nop.Core.Domain.Common;
-using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Localization;
 using Nop.Core.Domain.Stores;
 using Nop.Data;
@@ -300,11 +299,11 @@ namespace Nop.Services.Plugins
 
     public interface IPluginService
     {
-        Task<PluginDescriptor> GetPluginDescriptorBySystemNameAsync<TPlugin>(string systemName, LoadPluginsMode loadMode = LoadPluginsMode.InstalledOnly, Customer customer = null, int storeId = 0) where TPlugin : class, IPlugin;
+        Task<PluginDescriptor> GetPluginDescriptorBySystemNameAsync<TPlugin>(string systemName, LoadPluginsMode loadMode = LoadPluginsMode.InstalledOnly) where TPlugin : class, IPlugin;
     }
 
     /// <summary>
-    /// The plug-ins that the host loaded; it has no customer or store limits on them.
+    /// The plug-ins that the host loaded.
     /// </summary>
     public class PluginService : IPluginService
     {
@@ -315,7 +314,7 @@ namespace Nop.Services.Plugins
 
         public IList<PluginDescriptor> PluginDescriptors { get; }
 
-        public Task<PluginDescriptor> GetPluginDescriptorBySystemNameAsync<TPlugin>(string systemName, LoadPluginsMode loadMode = LoadPluginsMode.InstalledOnly, Customer customer = null, int storeId = 0) where TPlugin : class, IPlugin =>
+        public Task<PluginDescriptor> GetPluginDescriptorBySystemNameAsync<TPlugin>(string systemName, LoadPluginsMode loadMode = LoadPluginsMode.InstalledOnly) where TPlugin : class, IPlugin =>
             Task.FromResult(PluginDescriptors.FirstOrDefault(d => d.SystemName == systemName && d.Installed && typeof(TPlugin).IsAssignableFrom(d.PluginType)));
     }
 }
