@@ -33,7 +33,7 @@ namespace Nop.Obdabex.Theme.BlackShop
 
         private readonly ILocalizationService _localizationService;
         private readonly IPermissionService _permissionService;
-        private readonly IRepository<Language> _languagerepository;
+        private readonly IRepository<Language> _languageRepository;
         private readonly INopFileProvider _fileProvider;
         private readonly IWebHelper _webHelper;
         private readonly ISettingService _settingService;
@@ -46,7 +46,7 @@ namespace Nop.Obdabex.Theme.BlackShop
 
         public BlackShopPlugin(ILocalizationService localizationService,
             IPermissionService permissionService,
-            IRepository<Language> languagerepository,
+            IRepository<Language> languageRepository,
             INopFileProvider fileProvider,
             IWebHelper webHelper,
             ISettingService settingService,
@@ -54,7 +54,7 @@ namespace Nop.Obdabex.Theme.BlackShop
         {
             _localizationService = localizationService;
             _permissionService = permissionService;
-            _languagerepository = languagerepository;
+            _languageRepository = languageRepository;
             _fileProvider = fileProvider;
             _webHelper = webHelper;
             _settingService = settingService;
@@ -71,11 +71,11 @@ namespace Nop.Obdabex.Theme.BlackShop
         protected virtual async Task InstallLocaleResources()
         {
             //Get the English Language object and then start localizing your plugin string resource for that language.
-            var englishLanguage = _languagerepository.Table.FirstOrDefault(l => l.LanguageCulture.ToLower() == "en-us" && l.Published);
+            var englishLanguage = _languageRepository.Table.FirstOrDefault(l => l.LanguageCulture.ToLower() == "en-us" && l.Published);
             // With no published en-US language, the first language in the table is used instead;
             // an empty table means nothing is imported.
             if (englishLanguage == null)
-                englishLanguage = _languagerepository.Table.FirstOrDefault();
+                englishLanguage = _languageRepository.Table.FirstOrDefault();
 
             // Only a file named ResourceString_EN.xml in the top directory matches, so the loop
             // runs at most once.
@@ -90,18 +90,18 @@ namespace Nop.Obdabex.Theme.BlackShop
                     }
         }
 
-        //Delete Local Resource
+        //Delete Locale Resource
 
-        protected virtual async Task DeleteLocalResources()
+        protected virtual async Task DeleteLocaleResources()
         {
             var path = Path.Combine(_fileProvider.MapPath("~/Plugins/Obdabex.BlackShop/Localization/ResourceString"), "ResourceString_EN.xml");
             // Names are read back from the same file used at install, so both lists stay in step.
             // A LocaleResource without a Name attribute throws here.
-            IEnumerable<string> res = XDocument.Load(path).Document.Descendants("LocaleResource").Select(name => name.Attribute("Name").Value);
+            IEnumerable<string> resourceNames = XDocument.Load(path).Descendants("LocaleResource").Select(resource => resource.Attribute("Name").Value);
 
-            foreach (var item in res)
+            foreach (var resourceName in resourceNames)
             {
-                await _localizationService.DeleteLocaleResourceAsync(item);
+                await _localizationService.DeleteLocaleResourceAsync(resourceName);
             }
         }
 
@@ -202,7 +202,7 @@ namespace Nop.Obdabex.Theme.BlackShop
             // defaults.
             await _settingService.DeleteSettingAsync<BlackShopThemeSettings>();
             //locales
-            await DeleteLocalResources();
+            await DeleteLocaleResources();
 
             await base.UninstallAsync();
         }
