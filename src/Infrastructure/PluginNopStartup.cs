@@ -11,7 +11,7 @@ namespace Nop.Obdabex.Theme.BlackShop.Infrastructure
     /// Registers the view location expander and adds the CORS middleware. Order 1000 puts it after
     /// startups that use the default order 0.
     /// </summary>
-    public class PluginDbStartup : INopStartup
+    public class PluginNopStartup : INopStartup
     {
         /// <summary>
         /// Gets order of this startup configuration implementation
