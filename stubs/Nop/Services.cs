@@ -299,7 +299,7 @@ namespace Nop.Services.Plugins
 
     public interface IPluginService
     {
-        Task<PluginDescriptor> GetPluginDescriptorBySystemNameAsync<TPlugin>(string systemName, LoadPluginsMode loadMode = LoadPluginsMode.InstalledOnly) where TPlugin : class, IPlugin;
+        Task<PluginDescriptor> GetPluginDescriptorBySystemNameAsync<TPlugin>(string systemName, LoadPluginsMode loadMode) where TPlugin : class, IPlugin;
     }
 
     /// <summary>
@@ -314,7 +314,7 @@ namespace Nop.Services.Plugins
 
         public IList<PluginDescriptor> PluginDescriptors { get; }
 
-        public Task<PluginDescriptor> GetPluginDescriptorBySystemNameAsync<TPlugin>(string systemName, LoadPluginsMode loadMode = LoadPluginsMode.InstalledOnly) where TPlugin : class, IPlugin =>
+        public Task<PluginDescriptor> GetPluginDescriptorBySystemNameAsync<TPlugin>(string systemName, LoadPluginsMode loadMode) where TPlugin : class, IPlugin =>
             Task.FromResult(PluginDescriptors.FirstOrDefault(d => d.SystemName == systemName && d.Installed && typeof(TPlugin).IsAssignableFrom(d.PluginType)));
     }
 }
